@@ -347,6 +347,7 @@ namespace CalmeVia
 			clearBit(CSBit); // enable the eeprom reader
 			setBit(LEDBit);
 			Thread.Sleep(100);
+			datastream.Start(); // the disc turns only while the motor runs
 			// Blocks until two dumps of 10000 samples each are taken and the save dialog closes,
 			// then the application exits.
 			PerformDataDump(); // dump some raw data

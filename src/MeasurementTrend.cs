@@ -42,13 +42,13 @@ namespace CalmeVia
             {
                 trend = value;
             }
-            else if(valueList.Count > maxCount)
+            else
             {
                 // Keeps the newest maxCount values: with 3, inputs 1,2,3,4 give (2+3+4)/3 = 3.
-                do
+                while (this.valueList.Count > maxCount)
                 {
                     valueList.RemoveAt(0);
-                } while (this.valueList.Count > maxCount);
+                }
                 trend = valueList.Average();
             }
             return trend;

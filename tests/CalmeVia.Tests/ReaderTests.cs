@@ -10,7 +10,7 @@ namespace CalmeVia
 {
     /// <summary>
     /// One run as Main makes it: a DAS08 at board 1 behind another board, the sample image, and
-    /// channel 0 going from 3000 to 2181 counts five seconds in, after the first zero.
+    /// channel 0 going from 3000 to 2181 counts seven seconds in, after the first zero.
     /// </summary>
     public class ReaderRun
     {
@@ -23,7 +23,7 @@ namespace CalmeVia
             Environment.SetEnvironmentVariable("MCCDAQ_BOARDS", "PCI-DIO24,PCI-DAS08");
             Environment.SetEnvironmentVariable("MCCDAQ_EEPROM", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "eeprom.txt"));
             Environment.SetEnvironmentVariable("MCCDAQ_AIN", "3000");
-            using (new Timer(_ => Environment.SetEnvironmentVariable("MCCDAQ_AIN", "2181"), null, 5000, Timeout.Infinite))
+            using (new Timer(_ => Environment.SetEnvironmentVariable("MCCDAQ_AIN", "2181"), null, 7000, Timeout.Infinite))
             {
                 Reader = ReaderTests.RunAnswered(path);
             }
@@ -47,7 +47,7 @@ namespace CalmeVia
         {
             string type = typed == null ? "" : " && xdotool type '" + typed + "'";
             return Process.Start(new ProcessStartInfo("bash", "-c \"timeout 120 xdotool search --sync --name '" + title
-                + "' >/dev/null && sleep 1" + type + " && xdotool key Return\"") { UseShellExecute = false });
+                + "' >/dev/null && sleep 2" + type + " && xdotool key Return\"") { UseShellExecute = false });
         }
 
         /// <summary>
@@ -88,6 +88,31 @@ namespace CalmeVia
             Assert.Equal("0417", run.Reader.SN);
             Assert.Equal(new[] { "405", "525", "630" }, new[] { run.Reader.WL1, run.Reader.WL2, run.Reader.WL3 });
             Assert.Equal(1.5, run.Reader.rdrGain);
+        }
+
+        [Fact]
+        public void The_data_thread_measures_the_changed_level_against_the_first_zero()
+        {
+            double absorbance = (3000 - 2181) / 409.5 / 1.5;
+            Assert.Equal(new[] { 2181, 2181, 2181 }, new[] { run.Reader.raw1, run.Reader.raw2, run.Reader.raw3 });
+            Assert.Equal(absorbance, run.Reader.A1, 9);
+            Assert.Equal(absorbance, run.Reader.A2, 9);
+            Assert.Equal(absorbance, run.Reader.A3, 9);
+            Assert.Equal(0, run.Reader.MeasurementWL1, 9);
+            Assert.Equal(0, run.Reader.MeasurementWL2, 9);
+        }
+
+        [Fact]
+        public void The_reader_inputs_answer_both_ways_after_a_run()
+        {
+            Environment.SetEnvironmentVariable("MCCDAQ_AIN", "0,0,0,0,0,0,0,3001");
+            Assert.True(run.Reader.IsDosimterPresent());
+            Environment.SetEnvironmentVariable("MCCDAQ_AIN", "0,0,0,0,0,0,0,3000");
+            Assert.False(run.Reader.IsDosimterPresent());
+            Environment.SetEnvironmentVariable("MCCDAQ_BUTTON", "1");
+            Assert.True(run.Reader.IsButtonPushed());
+            Environment.SetEnvironmentVariable("MCCDAQ_BUTTON", null);
+            Assert.False(run.Reader.IsButtonPushed());
         }
 
         [Fact]
