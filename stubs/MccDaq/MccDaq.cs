@@ -108,10 +108,11 @@ namespace MccDaq
         {
             string levels = Environment.GetEnvironmentVariable("MCCDAQ_AIN") ?? "";
             string[] counts = levels.Split(',');
+            string count = channel < counts.Length ? counts[channel].Trim() : "";
             dataValue = 0;
-            if (BoardName != "" && channel < counts.Length && counts[channel].Trim() != "")
+            if (BoardName != "" && count != "")
             {
-                dataValue = ushort.Parse(counts[channel].Trim());
+                dataValue = ushort.Parse(count);
             }
             return Status();
         }
