@@ -648,7 +648,7 @@ namespace CalmeVia
 
 		public bool IsButtonPushed()
 		{
-			return !getBit(buttonBit); // if 0, button is depressed
+			return getBit(buttonBit); // if 0, button is depressed
 		}
 
 		public bool IsDosimterPresent()

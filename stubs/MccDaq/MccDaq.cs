@@ -128,7 +128,7 @@ namespace MccDaq
                 }
                 else if (bitNum == 1)
                 {
-                    high = Environment.GetEnvironmentVariable("MCCDAQ_BUTTON") == "1"; // High while pushed
+                    high = Environment.GetEnvironmentVariable("MCCDAQ_BUTTON") != "1"; // Low while pushed
                 }
                 else if (bitNum == 2)
                 {
