@@ -408,7 +408,7 @@ namespace CalmeVia
 		~CalmeVia()
 		{
 			// turn off motor control and spindle
-			pBoard.DOut(MccDaq.DigitalPortType.AuxPort, (short)0);
+			pBoard.DOut(MccDaq.DigitalPortType.AuxPort, 0);
 		}
 
 		private void setBit(int bit)
